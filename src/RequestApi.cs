@@ -186,7 +186,7 @@ namespace UHFServices
                     throw e;
                 }
             }
-            else if (model.api.Equals("repairInfo"))
+            else if (model.api.Equals("enterPackage"))
             {
                 repairInfo repairinfom = o as repairInfo;
                 try
@@ -486,8 +486,8 @@ namespace UHFServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string MD5Encode(string origin, string charsetname)
         {
-
-            return null;
+            Encoding encoding = string.IsNullOrEmpty(charsetname) ? Encoding.Default : Encoding.GetEncoding(charsetname);
+            return byteArrayToHexString(System.Security.Cryptography.MD5.Create().ComputeHash(encoding.GetBytes(origin)));
         }
 
 
@@ -495,6 +495,10 @@ namespace UHFServices
         public static string byteArrayToHexString(byte[] b)
         {
             StringBuilder sb = new StringBuilder();
+            foreach (byte v in b)
+            {
+                sb.Append(v.ToString("x2"));
+            }
             return sb.ToString();
         }
 

@@ -119,7 +119,7 @@ namespace UHFServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string HashDataUTF(string data)
         {
-            byte[] stringdata = Encoding.GetEncoding("GBK").GetBytes(data);
+            byte[] stringdata = Encoding.UTF8.GetBytes(data);
 
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 
