@@ -345,7 +345,7 @@ namespace UHFServices
             {
                 if (string.IsNullOrEmpty(msg)) return state;
                 string ip_address = GetHost(msg);
-                ip_address = ip_address.Replace("http://", "");//替换开头http://
+                ip_address = ip_address.Replace("http://", "").TrimEnd('/');//替换开头http://
                 Ping ping = new Ping();
 
 

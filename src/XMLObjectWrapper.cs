@@ -60,7 +60,7 @@ namespace UHFServices
 
             for (int i = 0; i < cs.Length; i++)
             {
-                if ((cs[i] < ('0') && (cs[i] > 30)) ||
+                if (cs[i] == '{' || cs[i] == '}' || (cs[i] < ('0') && (cs[i] > 30)) ||
                 (cs[i] > ('9') && cs[i] < ('A')))
                 {
                     sb.Append("%" + Convert.ToString(Encoding.GetEncoding("GBK").GetBytes(cs[i].ToString())[0], 16));

@@ -57,7 +57,7 @@ namespace UHFServices.Tests
             Assert.Equal("a%2fb%3ac%7bd%7d%5c", http.GBKUrlEncode("a/b:c{d}\\"));
             Assert.Equal("a/b:c{d}\\", http.UrlDecode("a%2fb%3ac%7bd%7d%5c"));
             XMLObjectWrapper xml = new XMLObjectWrapper("http://127.0.0.1/", new byte[0]);
-            Assert.Equal("a%2fb%3ac{d}中", xml.GBKUrlEncode("a/b:c{d}中"));
+            Assert.Equal("a%2fb%3ac%7bd%7d中", xml.GBKUrlEncode("a/b:c{d}中"));
             Assert.Equal("a/b:c", xml.UrlDecode("a%2fb%3ac"));
         }
 
