@@ -19,13 +19,6 @@ namespace Entities
     }
 
     /// <summary>
-    /// The answer to a repair-info query.
-    /// </summary>
-    public class ReturnRepairInfoMsg : ReturnMsg
-    {
-    }
-
-    /// <summary>
     /// A signed request.
     /// </summary>
     public class ReqModel

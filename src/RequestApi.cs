@@ -49,32 +49,32 @@ namespace UHFServices
             {
                 // The URL-encoded ToString text is only carried in ReqModel.data; the JSON-posting
                 // paths send the original object instead.
-                string encryptStr = HttpUtility.UrlEncode(data.ToString());
+                string encodedData = HttpUtility.UrlEncode(data.ToString());
                 string sign = "";
-                string time1 = "";
+                string sendTime = "";
                 // The api name chooses the signing scheme. enterPackage and the scan calls sign
                 // selected fields plus a time stamp, and every other api signs the whole JSON
                 // payload followed by the user token.
                 if (api.Equals("enterPackage"))
                 {
-                    sign = Createsign(data, ref time1);
+                    sign = Createsign(data, ref sendTime);
                 }
                 else if (api.Equals("scanInfo") || api.Equals("scanPo"))
                 {
-                    sign = Createsign1(data, ref time1);
+                    sign = Createsign1(data, ref sendTime);
                 }
                 else
                 {
                     sign = MD5Manager.Encrypt(JsonConvert.SerializeObject(data) + userToken);
                 }
 
-                ReqModel reqModel = new ReqModel() { api = api, userCode = userCode, data = encryptStr, data_digest = sign };
-                // These four apis use the wrapped {"d": {...}} JSON body and take time1 with them;
+                ReqModel reqModel = new ReqModel() { api = api, userCode = userCode, data = encodedData, data_digest = sign };
+                // These four apis use the wrapped {"d": {...}} JSON body and take sendTime with them;
                 // all others go through the form-posted RequestPost. returnBag arrives here with
-                // an empty time1, so RequestPost1 makes its own time stamp.
+                // an empty sendTime, so RequestPost1 makes its own time stamp.
                 if (api.Equals("returnBag") || api.Equals("enterPackage") || api.Equals("scanInfo") || api.Equals("scanPo"))
                 {
-                    msg = RequestPost1(data, reqModel, time1);
+                    msg = RequestPost1(data, reqModel, sendTime);
                 }
                 else
                 {
@@ -108,8 +108,8 @@ namespace UHFServices
 
                 byte[] result = client.UploadValues(urladress, collection);
                 str = Encoding.UTF8.GetString(result);
-                JavaScriptSerializer jss1 = new JavaScriptSerializer();
-                return jss1.Deserialize<ReturnMsg>(str);
+                JavaScriptSerializer serializer = new JavaScriptSerializer();
+                return serializer.Deserialize<ReturnMsg>(str);
             }
             catch (Exception ex)
             {
@@ -123,11 +123,10 @@ namespace UHFServices
         {
 
             ReturnMsg msg = new ReturnMsg();
-            // Keys in a SortedDictionary serialize in key order, so the body always lists data,
+            // Keys in a SortedDictionary serialize in key order, so map always lists data,
             // data_digest, sendTime.
             SortedDictionary<string, Object> map = new SortedDictionary<string, Object>();
-            SortedDictionary<string, Object> map1 = new SortedDictionary<string, Object>();
-            ReturnRepairInfoMsg msg2 = new ReturnRepairInfoMsg();
+            SortedDictionary<string, Object> body = new SortedDictionary<string, Object>();
 
             map.Add("data_digest", model.data_digest);
             // This fallback covers apis whose signing step set no time stamp; a signed request
@@ -147,8 +146,8 @@ namespace UHFServices
                 try
                 {
                     map.Add("data", scanList);
-                    map1.Add("d", map);
-                    string reString = JsonConvert.SerializeObject(map1);
+                    body.Add("d", map);
+                    string reString = JsonConvert.SerializeObject(body);
                     WebClient webClient = new WebClient();
                     webClient.Encoding = Encoding.UTF8;
                     // A response without a statusCode key throws KeyNotFoundException, which the
@@ -188,32 +187,32 @@ namespace UHFServices
             }
             else if (model.api.Equals("enterPackage"))
             {
-                repairInfo repairinfom = o as repairInfo;
+                repairInfo repairInfo = o as repairInfo;
                 try
                 {
-                    map.Add("data", repairinfom);
-                    map1.Add("d", map);
+                    map.Add("data", repairInfo);
+                    body.Add("d", map);
                     WebClient webClient = new WebClient();
                     webClient.Encoding = Encoding.UTF8;
-                    Dictionary<string, Object> resultObj = JsonConvert.DeserializeObject<Dictionary<string, Object>>(webClient.UploadString(urYtourl + "/pmes/bscm/base/mes/interfaces/" + model.api, JsonConvert.SerializeObject(map1)));
+                    Dictionary<string, Object> resultObj = JsonConvert.DeserializeObject<Dictionary<string, Object>>(webClient.UploadString(urYtourl + "/pmes/bscm/base/mes/interfaces/" + model.api, JsonConvert.SerializeObject(body)));
                     if (resultObj["statusCode"].ToString() == "200")
                     {
 
-                        Console.WriteLine("条码：" + repairinfom.tagIfid + "在现场回修区：" + model.api);
+                        Console.WriteLine("条码：" + repairInfo.tagIfid + "在现场回修区：" + model.api);
 
                         // The data field is itself parsed as a JSON object, so a missing or
                         // non-object data throws into the catch.
                         Dictionary<string, Object> returnData = JsonConvert.DeserializeObject<Dictionary<string, Object>>(resultObj["data"].ToString());
-                        string zspid = returnData["returnCodeMode"].ToString();
+                        string returnCodeMode = returnData["returnCodeMode"].ToString();
 
 
                         // An empty returnCodeMode is treated the same as 200.
-                        if (zspid.Equals(("200")) || zspid.Equals(""))
+                        if (returnCodeMode.Equals("200") || returnCodeMode.Equals(""))
                         {
-                            zspid = "200";
+                            returnCodeMode = "200";
                         }
 
-                        msg.data = zspid;
+                        msg.data = returnCodeMode;
                         msg.success = true;
                         // The indexer throws on a missing key instead of returning null, so this
                         // check only handles keys that are present with a null value.
@@ -245,16 +244,16 @@ namespace UHFServices
             }
             else if (model.api.Equals("returnBag"))
             {
-                ScanData1 scanData1 = o as ScanData1;
+                ScanData1 scanData = o as ScanData1;
                 try
                 {
-                    map.Add("data", scanData1);
-                    map1.Add("d", map);
-                    String json1 = JsonConvert.SerializeObject(map1);
+                    map.Add("data", scanData);
+                    body.Add("d", map);
+                    String reString = JsonConvert.SerializeObject(body);
                     WebClient webClient = new WebClient();
                     webClient.Encoding = Encoding.UTF8;
                     // returnBag posts to its own base address, urYtourlReturnBag, not urYtourl.
-                    Dictionary<string, Object> resultObj = JsonConvert.DeserializeObject<Dictionary<string, Object>>(webClient.UploadString(urYtourlReturnBag + "/pmes/bscm/base/mes/interfaces/" + model.api, json1));
+                    Dictionary<string, Object> resultObj = JsonConvert.DeserializeObject<Dictionary<string, Object>>(webClient.UploadString(urYtourlReturnBag + "/pmes/bscm/base/mes/interfaces/" + model.api, reString));
                     if (resultObj["statusCode"].ToString() == "200")
                     {
                         msg.data = "";
@@ -315,8 +314,8 @@ namespace UHFServices
                 // Json.NET; the two can map fields differently.
                 if (model.api.Equals("scan/queryInfoByNum") || model.api.Equals("mes/queryMesInfo"))
                 {
-                    JavaScriptSerializer jss1 = new JavaScriptSerializer();
-                    msg = jss1.Deserialize<ReturnMsg>(str);
+                    JavaScriptSerializer serializer = new JavaScriptSerializer();
+                    msg = serializer.Deserialize<ReturnMsg>(str);
 
                 }
                 else
@@ -339,19 +338,19 @@ namespace UHFServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Boolean IsOnline()
         {
-            string msg = "http://www.baidu.com/";
+            string url = "http://www.baidu.com/";
             Boolean state = false;
             try
             {
-                if (string.IsNullOrEmpty(msg)) return state;
-                string ip_address = GetHost(msg);
-                ip_address = ip_address.Replace("http://", "").TrimEnd('/');//替换开头http://
+                if (string.IsNullOrEmpty(url)) return state;
+                string host = GetHost(url);
+                host = host.Replace("http://", "").TrimEnd('/');//替换开头http://
                 Ping ping = new Ping();
 
 
                 // Any failure, including an unresolvable host, ends in the empty catch and returns
                 // false.
-                if (ping.Send(ip_address).Status == IPStatus.Success)
+                if (ping.Send(host).Status == IPStatus.Success)
                 {
                     state = true;
                 }
@@ -366,12 +365,11 @@ namespace UHFServices
         //获取域名地址
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string GetHost(string msg)
+        private static string GetHost(string url)
         {
-            string host = msg;
             string pattern = @"(([a-zA-z]+://)(\w+.\w+.\w+.\w+)*(/\s*))";
             string domain = "";
-            foreach (Match match in Regex.Matches(host, pattern))
+            foreach (Match match in Regex.Matches(url, pattern))
             {
                 domain = match.ToString();
             }
@@ -420,18 +418,18 @@ namespace UHFServices
         {
 
             // Same as-cast rule: only scanInfo and scanPo payloads reach this method.
-            ScanListFactory repairInfo = o as ScanListFactory;
+            ScanListFactory scanList = o as ScanListFactory;
             string appSecret = "YOUR_APP_SECRET";
             time = GetTimeStamp1().ToString();
             Dictionary<string, string> dictMap = new Dictionary<string, string>();
-            dictMap.Add("scanMandId", repairInfo.scanMandId);
-            dictMap.Add("scanSite", repairInfo.scanSite);
-            dictMap.Add("scanTime", repairInfo.scanTime);
-            dictMap.Add("scanType", repairInfo.scanType);
+            dictMap.Add("scanMandId", scanList.scanMandId);
+            dictMap.Add("scanSite", scanList.scanSite);
+            dictMap.Add("scanTime", scanList.scanTime);
+            dictMap.Add("scanType", scanList.scanType);
             // The tag list is serialized to JSON, URL-encoded as UTF-8 and then upper-cased, so
             // both the percent escapes and any letters in the tag values become capitals before
             // they enter the signature.
-            dictMap.Add("tagIfids", HttpUtility.UrlEncode(JsonConvert.SerializeObject(repairInfo.tagIfids), Encoding.UTF8).ToUpper());
+            dictMap.Add("tagIfids", HttpUtility.UrlEncode(JsonConvert.SerializeObject(scanList.tagIfids), Encoding.UTF8).ToUpper());
             dictMap.Add("sendTime", time);
             ArrayList akeys = new ArrayList();
             akeys.AddRange(dictMap.Keys);
