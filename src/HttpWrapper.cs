@@ -76,10 +76,9 @@ namespace UHFServices
         {
             lock (lockHelper)
             {
-                string _uri = uri;
                 byte[] paramBytes = System.Text.Encoding.UTF8.GetBytes(str);
                 HttpWebRequest myReq =
-                    (HttpWebRequest)HttpWebRequest.Create(_uri);
+                    (HttpWebRequest)HttpWebRequest.Create(uri);
                 myReq.Credentials = CredentialCache.DefaultCredentials;
                 HttpWebResponse response = null;
                 result = string.Empty;
@@ -138,15 +137,13 @@ namespace UHFServices
         //HTTP POST
         private bool HttpByteRequest(string uri,
                                                     string contentType,
-                                                    byte[] str,
+                                                    byte[] paramBytes,
                                                     out string result)
         {
             lock (lockHelper)
             {
-                string _uri = uri;
-                byte[] paramBytes = str;
                 HttpWebRequest myReq =
-                    (HttpWebRequest)HttpWebRequest.Create(_uri);
+                    (HttpWebRequest)HttpWebRequest.Create(uri);
                 myReq.Credentials = CredentialCache.DefaultCredentials;
                 HttpWebResponse response = null;
                 result = string.Empty;
@@ -313,7 +310,7 @@ namespace UHFServices
         private bool HttpRequest(String strServerUrl, 
                                  String strUri, 
                                  String contentType, 
-                                 String meatadataName, 
+                                 String metadataName, 
                                  String metadataValue, 
                                  out String responseStr) 
         {
@@ -341,12 +338,9 @@ namespace UHFServices
                 myReq.ContentType = contentType;
                 myReq.ContentLength = paramBytes.Length;
 
-                var headers = new WebHeaderCollection();
-                headers.Add(meatadataName, metadataValue);
-
                 // The header is added as one "name: value" string, so the value must be valid for
                 // a header, with no line breaks.
-                myReq.Headers.Add(String.Format("{0}: {1}", meatadataName, metadataValue));
+                myReq.Headers.Add(String.Format("{0}: {1}", metadataName, metadataValue));
                 System.Net.ServicePointManager.Expect100Continue = false;
 
 
@@ -405,17 +399,17 @@ namespace UHFServices
             {
                 try 
                 {
-                    HttpWebRequest wbRequestG = WebRequest.Create(uri) as HttpWebRequest;    //实例化 HttpWebRequest（需要进行如下转换） 
-                    wbRequestG.Method = "GET"; //采用GET方法访问网页
-                    wbRequestG.KeepAlive = false;    //持久连接为False
-                    HttpWebResponse wbResponseG = wbRequestG.GetResponse() as HttpWebResponse;    //实例化HttpWebResponse
-                    Stream receiveStreamWB = wbResponseG.GetResponseStream();    //获取来自服务器的数据流
+                    HttpWebRequest wbRequest = WebRequest.Create(uri) as HttpWebRequest;    //实例化 HttpWebRequest（需要进行如下转换） 
+                    wbRequest.Method = "GET"; //采用GET方法访问网页
+                    wbRequest.KeepAlive = false;    //持久连接为False
+                    HttpWebResponse wbResponse = wbRequest.GetResponse() as HttpWebResponse;    //实例化HttpWebResponse
+                    Stream receiveStream = wbResponse.GetResponseStream();    //获取来自服务器的数据流
                     // Decodes with the machine's default ANSI code page, so the text depends on
                     // the host's regional setting.
-                    StreamReader sr = new StreamReader(receiveStreamWB, Encoding.Default);
+                    StreamReader sr = new StreamReader(receiveStream, Encoding.Default);
                     string retString = sr.ReadToEnd();
                     sr.Close();
-                    receiveStreamWB.Close();
+                    receiveStream.Close();
                     return retString;
                 }
                 catch (Exception ex) 
@@ -490,8 +484,8 @@ namespace UHFServices
                 {
                     // Each %XX becomes the single char with that code, so "%2f" gives '/'.
                     // Multi-byte GB2312 sequences are not rebuilt into one character.
-                    char bye = (char)uint.Parse(ch[i + 1].ToString() + ch[i + 2].ToString(), System.Globalization.NumberStyles.AllowHexSpecifier);
-                    sb.Append(bye);
+                    char c = (char)uint.Parse(ch[i + 1].ToString() + ch[i + 2].ToString(), System.Globalization.NumberStyles.AllowHexSpecifier);
+                    sb.Append(c);
                     // Skips the two hex digits just used; the loop's own i++ then moves past the
                     // '%' group.
                     i++;i++;
