@@ -40,7 +40,6 @@ namespace UHFServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ReturnMsg ScanData1(List<ScanList> scanlist, string pdasn, string scanType="0")
         {
-            ReturnMsg msg = new ReturnMsg();
             try
             {
                
@@ -59,7 +58,6 @@ namespace UHFServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ReturnMsg FfCheckSure(int applyId)
         {
-            ReturnMsg msg = new ReturnMsg();
             try
             {
 
@@ -79,7 +77,6 @@ namespace UHFServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ReturnMsg DbCheckSure(int taskId)
         {
-            ReturnMsg msg = new ReturnMsg();
             try
             {
 
@@ -100,7 +97,6 @@ namespace UHFServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ReturnMsg ScanData2(List<string> scanlist, string scanMandId, string scanSite, string scanTime, string scanType)
         {
-            ReturnMsg msg = new ReturnMsg();
             try
             {
                
@@ -119,7 +115,6 @@ namespace UHFServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ReturnMsg GetTask(string fcount, int applyType, int page)
         {
-            ReturnMsg msg = new ReturnMsg();
             try
             {
                 return RequestApi.Request(new MyTask() { staffAcount = fcount, ApplyType = applyType, pageNum = page }, ConvertEnum.GetDisplayAttribute(ApiEnum.ZWTaskList));
@@ -137,7 +132,6 @@ namespace UHFServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ReturnMsg GetATask(string fcount, int taskType, string api, int page)
         {
-            ReturnMsg msg = new ReturnMsg();
             try
             {
                 if (api.Equals(ConvertEnum.GetDisplayAttribute(ApiEnum.FfTaskList)))
@@ -160,12 +154,11 @@ namespace UHFServices
         /// </summary>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static ReturnMsg CheckTask(int taskId, int Type1)
+        public static ReturnMsg CheckTask(int taskId, int type)
         {
-            ReturnMsg msg = new ReturnMsg();
             try
             {
-                return RequestApi.Request(new mytask1() { type = Type1, taskId = taskId }, ConvertEnum.GetDisplayAttribute(ApiEnum.SethjTask));
+                return RequestApi.Request(new mytask1() { type = type, taskId = taskId }, ConvertEnum.GetDisplayAttribute(ApiEnum.SethjTask));
             }
             catch (Exception ex)
             {
@@ -180,7 +173,6 @@ namespace UHFServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ReturnMsg SurekTask(int taskId)
         {
-            ReturnMsg msg = new ReturnMsg();
             try
             {
                 return RequestApi.Request(new mytask2() { taskId = taskId }, ConvertEnum.GetDisplayAttribute(ApiEnum.GetUploadPath));
@@ -198,7 +190,6 @@ namespace UHFServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ReturnMsg GetRepairInfoByTagIfid(string rfid)
         {
-            ReturnMsg msg = new ReturnMsg();
             try
             {
                 return RequestApi.Request(new repairInfo() { tagIfid = rfid }, ConvertEnum.GetDisplayAttribute(ApiEnum.GetRepairInfoByTagIfid));
@@ -218,7 +209,6 @@ namespace UHFServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ReturnMsg ScanDataFactoryStockIn(ScanListFactory scanData, string pdasn)
         {
-            ReturnMsg msg = new ReturnMsg();
             try
             {
                 return RequestApi.Request(scanData, ConvertEnum.GetDisplayAttribute(ApiEnum.FactoryStockIn));//入库核实
@@ -239,7 +229,6 @@ namespace UHFServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ReturnMsg ScanDataWarehouseStockIn(ScanListFactory scanData, string pdasn)
         {
-            ReturnMsg msg = new ReturnMsg();
             try
             {
                 return RequestApi.Request(scanData, ConvertEnum.GetDisplayAttribute(ApiEnum.WarehouseFactoryStockIn));//入库核实
