@@ -39,8 +39,7 @@ namespace UHFServices
         public XMLObjectWrapper(string uri, string body)
         {
             this.Url = uri;
-            this.Body = body;
-            this.Body = "{" + GBKUrlEncode(Body) + "},{" + GBKUrlEncode(HashData(Body)) + "},{" + GBKUrlEncode("扫描信息同步") + "},{" + GBKUrlEncode("1") + "}";
+            this.Body = "{" + GBKUrlEncode(body) + "},{" + GBKUrlEncode(HashData(body)) + "},{" + GBKUrlEncode("扫描信息同步") + "},{" + GBKUrlEncode("1") + "}";
             _length = Encoding.UTF8.GetByteCount(body);
         }
 
@@ -140,10 +139,10 @@ namespace UHFServices
             StringBuilder sb = new StringBuilder("");
             for (int i = 0; i < md.Length; i++)
             {
-                int val = ((int)md[i]) & 0xf0;
+                int val = md[i] & 0xf0;
                 val >>= 4;
                 sb.Append(hexDigits[val]);
-                val = ((int)md[i]) & 0xf;
+                val = md[i] & 0xf;
                 sb.Append(hexDigits[val]);
             }
             return sb.ToString();
